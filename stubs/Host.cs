@@ -112,6 +112,12 @@ namespace Celeste.Mod
     {
         public static void Log(LogLevel level, string tag, string message) => Console.WriteLine($"[{tag}] {level}: {message}");
     }
+
+    public abstract class EverestModule
+    {
+        public abstract void Load();
+        public abstract void Unload();
+    }
 }
 
 namespace Celeste.Mod.Entities

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Celeste;
+using Celeste.Mod.BlissHelper;
 using Celeste.Mod.BlissHelper.Triggers.Bliss;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -65,5 +66,19 @@ public class ChangeWindowTriggerTests
         Assert.Equal("", SDL.SDL_GetError());
         Assert.Contains("'objects/BlissHelper/missing'", Enter("iconPath", "missing"));
         Assert.Equal("", Enter("iconPath", "missing", "useIconFlag", "true", "iconFlag", "f"));
+    }
+
+    [Fact]
+    public void LevelEndResetsTheTitleWhileTheModuleIsLoaded()
+    {
+        BlissHelperModule module = new();
+        module.Load();
+        Enter("windowTitle", "New");
+        level.End();
+        Assert.Equal("Celeste", engine.Window.Title);
+        module.Unload();
+        Enter("windowTitle", "New");
+        level.End();
+        Assert.Equal("New", engine.Window.Title);
     }
 }
