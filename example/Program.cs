@@ -19,7 +19,7 @@ module.Load();
 
 Color[] pixels = [new() { R = 255, A = 255 }, new() { G = 255, A = 255 }, new() { B = 255, A = 255 }, new() { A = 255 }];
 GFX.Game["objects/BlissHelper/icon"] = new MTexture(new Texture2D(2, 2, pixels));
-Dialog.Texts["BlissHelper/Example"] = "Example Map";
+Dialog.Texts["BlissHelper_Example"] = "Example Map";
 
 Level level = new();
 level.Session.Area.SID = "BlissHelper/Example";

@@ -59,7 +59,7 @@ namespace Celeste.Mod.BlissHelper.Triggers.Bliss
         private static string ResolveTitle(string template, Level level)
         {
             // Resolve {CELESTE}, {MapName}, {DeathCount}, {RoomName}, or any other dialog key.
-            string mapName = Dialog.Clean(level.Session.Area.SID);
+            string mapName = Dialog.Clean(level.Session.Area.SID.Replace('/', '_'));
             string deathCount = level.Session.Deaths.ToString();
             string roomName = level.Session.Level;
 

@@ -21,7 +21,7 @@ public class ChangeWindowTriggerTests
         level.Session.Area.SID = "Bliss/Map";
         level.Session.Level = "a-01";
         level.Session.Deaths = 3;
-        Dialog.Texts["Bliss/Map"] = "Bliss Map";
+        Dialog.Texts["Bliss_Map"] = "Bliss Map";
         Dialog.Texts["Greeting"] = "Hi";
     }
 
